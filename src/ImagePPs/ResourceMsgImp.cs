@@ -6,7 +6,7 @@ using Alsaren.Infrastructure.Times;
 
 namespace Alsaren.ImagePPs
 {
-    class ResourceMsgImp : IResourceMsg
+    public class ResourceMsgImp : IResourceMsg
     {
         #region MemberParams
 

@@ -1,0 +1,2 @@
+<Depth>
+Value <16>

@@ -1,0 +1,5 @@
+<Flow>
+  Gain < 12 >
+
+<Flow_Mcfi>
+  Gain < 20 >
