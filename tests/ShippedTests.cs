@@ -58,6 +58,14 @@ namespace Alsaren.ImagePP.Tests
             Assert.Equal(14, resource.GetValue("Level", "L4", -1));
             Assert.Equal(5, resource.GetValue("Level", "L5", -1));
             Assert.Equal(16, resource.GetValue("Level", "L6", -1));
+
+            // A level file that was missing is read once it is there.
+            Assert.False(resource.UpdateApp("Gyn"));
+            TestFiles.WriteLevel(m_root, "Clns/Gyn/ImgResCln.pp", 6, 20, "");
+            Assert.True(resource.UpdateProbeFamily("C"));
+            Assert.True(resource.UpdateApp("Gyn"));
+            resource.CreateCache();
+            Assert.Equal(26, resource.GetValue("Level", "L6", -1));
         }
 
         [Fact]

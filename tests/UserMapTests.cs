@@ -16,8 +16,8 @@ namespace Alsaren.ImagePP.Tests
             TestFiles.WriteSettings(TestFiles.NewFolder(), m_folder);
             TestFiles.Write(m_folder, "MapSetting/FlowMap.pp",
                             "# flow map\n<Flow>\nGain <12>\nScale <0.5>\nInvert <1>\nName <Rainbow>\nLevels <1 2>\n" +
-                            "<Flow_Mcfi>\nGain <20>\nLevels <7 8 9>\n");
-            TestFiles.Write(m_folder, "MapSetting/GrayMap.pp", "<Gray>\nCurve <10 20 30>\n");
+                            "<Flow_Mcfi>\nGain <20>\nLevels <7 8 9>\n<Both>\nGain <1>\nScale <3>\n");
+            TestFiles.Write(m_folder, "MapSetting/GrayMap.pp", "<Gray>\nCurve <10 20 30>\n<Both>\nGain <2>\n");
         }
 
         private static ImagePpUser NewUser()
@@ -50,6 +50,10 @@ namespace Alsaren.ImagePP.Tests
             // Braces in a value reach the log as they are.
             Assert.True(user.SetParameter(UserDefineMapTypes.GrayMap, "Gray", "Note", "a{0}b"));
             Assert.True(user.SetParameter(UserDefineMapTypes.GrayMap, "Extra", "Depth", "4"));
+            Assert.True(user.SetParameter(UserDefineMapTypes.GrayMap, "GlobalParameters", "Top", "1"));
+            // A section in both maps takes each value in the chosen map only.
+            Assert.True(user.SetParameter(UserDefineMapTypes.GrayMap, "Both", "Scale", "4"));
+            Assert.True(user.SetParameter(UserDefineMapTypes.FlowMap, "Both", "Gain", "5"));
             Assert.Equal(15, user.GetValue("Flow", "Gain", 0));
             user.SaveFile(UserDefineMapTypes.FlowMap);
             user.SaveFile(UserDefineMapTypes.GrayMap);
@@ -59,7 +63,9 @@ namespace Alsaren.ImagePP.Tests
             Assert.Equal(0.5, saved.GetValue("Flow", "Scale", 0.0));
             Assert.Equal("a{0}b", saved.GetValue("Gray", "Note", ""));
             Assert.Equal(4, saved.GetValue("Extra", "Depth", 0));
-            Assert.Contains("Extra", File.ReadAllText(Path.Combine(m_folder, "MapSetting/GrayMap.pp")));
+            Assert.Equal(1, saved.GetValue("GlobalParameters", "Top", 0));
+            Assert.Contains("Scale < 4 >", File.ReadAllText(Path.Combine(m_folder, "MapSetting/GrayMap.pp")));
+            Assert.Contains("Gain < 5 >", File.ReadAllText(Path.Combine(m_folder, "MapSetting/FlowMap.pp")));
         }
 
         [Fact]
@@ -74,10 +80,15 @@ namespace Alsaren.ImagePP.Tests
             user.ClearSection(UserDefineMapTypes.FlowMap, "Flow_Mcfi");
             Assert.False(user.HasSection("Flow_Mcfi"));
             Assert.Equal(-1, user.GetValue("Flow_Mcfi", "Gain", -1));
+            // The flow map keeps a section that is cleared from the gray map.
+            user.ClearSection(UserDefineMapTypes.GrayMap, "Both");
+            Assert.Equal(1, user.GetValue("Both", "Gain", -1));
             user.SaveFile(UserDefineMapTypes.FlowMap);
+            user.SaveFile(UserDefineMapTypes.GrayMap);
 
             var saved = NewUser();
             Assert.False(saved.HasSection("Flow_Mcfi"));
+            Assert.Equal(1, saved.GetValue("Both", "Gain", -1));
             Assert.True(saved.HasParam("Flow", "Gain"));
         }
 

@@ -73,13 +73,13 @@ namespace Alsaren.ImagePPs
         }
 
         /// <summary>
-        /// A trimmed name equal to the current one returns true without rereading, so edits to the
-        /// file on disk are not picked up.
+        /// A trimmed name equal to the current one, with sections loaded, returns true without
+        /// rereading, so edits to the file on disk are not picked up.
         /// </summary>
         public Boolean UpdateResource(String resourcefile, String subBlock = "")
         {
             String abbreFile = resourcefile.Trim();
-            if (this.ResFileName == abbreFile)
+            if (this.ResFileName == abbreFile && m_ParamMap.Count > 0)
                 return true;
 
             clear();
@@ -223,9 +223,9 @@ namespace Alsaren.ImagePPs
         static private string Strip(string txt, char filter)
         {
             int index = txt.IndexOf(filter);
-            if (index >= 0)
+            if (index == 0)
                 return txt.Substring(index + 1);
-            return String.Empty;
+            return txt;
         }
 
         /// <summary>
@@ -239,8 +239,8 @@ namespace Alsaren.ImagePPs
                 return false;
             }
 
-            // Strip keeps only the text after the first colon and gives empty when there is none,
-            // so a plain name like "A" becomes empty here and falls to the global lookup below.
+            // Strip drops only a leading colon, so an empty path or a lone colon falls to the global
+            // lookup below.
             String trimSection = rootSection.Trim(_trims);
             trimSection = Strip(trimSection, COLON);
             String trimParam = paramName.Trim(_trims);
@@ -257,8 +257,7 @@ namespace Alsaren.ImagePPs
                 return LookForParameterValue(trimParam, ref output, ref m_pList);
             }
 
-            // The untrimmed-of-colon path is taken again because the test above only checked what
-            // follows the first colon.
+            // The path is taken again to see whether it starts with a colon.
             String curSections = rootSection.Trim(_trims);
             String headSec = String.Empty;
             if (!String.IsNullOrEmpty(curSections))
@@ -287,8 +286,6 @@ namespace Alsaren.ImagePPs
                         curSections = string.Empty;
                 }
             }
-            // Strip returns empty for a name with no colon, so a head section read from "A:B"
-            // becomes empty here and the lookup needs a section keyed by the empty string.
             headSec = Strip(headSec, COLON);
             if (!this.m_ParamMap.ContainsKey(headSec))
                 return false;
@@ -317,8 +314,6 @@ namespace Alsaren.ImagePPs
                     else
                         curSections = string.Empty;
                 }
-                // Same Strip rule: a segment without a colon becomes empty before the child
-                // lookup.
                 oneSection = Strip(oneSection, COLON);
                 if (!LookForSectionPoint(oneSection, ref m_pList))
                     return false;

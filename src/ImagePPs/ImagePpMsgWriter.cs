@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Alsaren.ImagePPs;
 using Alsaren.Infrastructure;
 using Alsaren.Models.Base.ParamMetas;
@@ -14,8 +15,8 @@ namespace Alsaren.ImagePPs
 
 
         /// <summary>
-        /// Returns true even when writing throws, because the exception is only logged; false comes
-        /// only from a null argument or an unusable path.
+        /// Returns false for a null argument, an unusable path, or a write that throws, which is
+        /// logged.
         /// </summary>
         internal bool WriteToFile(ImagePPMsgImp imagePpMsg)
         {
@@ -41,7 +42,8 @@ namespace Alsaren.ImagePPs
                         var pD = imagePpMsg.GetParamBlocks();
 
                         //打印出所有的Key和Value
-                        foreach (var kvp in pD)
+                        // GlobalParameters goes first, as its values have no header to tell them apart.
+                        foreach (var kvp in pD.OrderBy(p => string.CompareOrdinal(p.Key, GlobalSection) != 0))
                         {
                             WriteSection(string.Empty, sw, kvp.Key, kvp.Value);
                         }
@@ -52,7 +54,7 @@ namespace Alsaren.ImagePPs
             {
 
                 Logger.WriteLineError("Save user-defined map file failed! file : {0}, error:{1}", imagePpMsg.ResFileName, ex);
-
+                return false;
             }
 
             return true;

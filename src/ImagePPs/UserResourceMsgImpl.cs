@@ -123,8 +123,7 @@ namespace Alsaren.ImagePPs
 
         private void ParseSection(List<ParamBlock> paramBlockList, string sectionHeader)
         {
-            // A section already cached from the other file keeps that file's block list, so values
-            // added later go to that file.
+            // A section already cached from the other file keeps that file's block list.
             if (!_cache.TryGetValue(sectionHeader, out var section))
             {
                 section = new CachedSection(paramBlockList);
@@ -247,7 +246,10 @@ namespace Alsaren.ImagePPs
         {
             var filtedSection = sectionName.Trim(' ', '\t');
 
-            if (_cache.TryGetValue(filtedSection, out var section))
+            // Only a block list of this file is emptied; the cache is rebuilt below, so the other
+            // file's section of the same name stays readable.
+            if (_cache.TryGetValue(filtedSection, out var section) &&
+                msgImp.GetParamBlocks().TryGetValue(filtedSection, out var blockList) && blockList == section.BlockListRef)
             {
                 section.Clear();
                 _cache.Remove(filtedSection);
@@ -258,6 +260,7 @@ namespace Alsaren.ImagePPs
             {
                 bigMap.Remove(filtedSection);
             }
+            CreateCache();
         }
 
         public bool SetStringValue(UserDefineMapTypes msgType, string sectionName, string paramName, string value)
@@ -292,8 +295,10 @@ namespace Alsaren.ImagePPs
                 _cache[filtedSection] = section;
             }
 
-            // An existing value is updated in place, in whichever block it was loaded from.
-            if (section.TryGetValue(filtedParam, out var cachedParam))
+            // The value goes to the chosen file's section, which is added there when only the other
+            // file holds it; an existing value of that file is updated in place.
+            var blockList = AddNewRootSection(msgImp, filtedSection);
+            if (section.TryGetValue(filtedParam, out var cachedParam) && blockList.Contains(cachedParam.BlockRef))
             {
                 cachedParam.Value = value;
                 SetBockValue(cachedParam.BlockRef, filtedParam, value);
@@ -302,7 +307,7 @@ namespace Alsaren.ImagePPs
             {
                 // A new parameter reuses a block that already has the key, or else gets its own
                 // new block at the end of the section.
-                var paramBlock = AddNewParamBlock(section.BlockListRef, filtedParam, value);
+                var paramBlock = AddNewParamBlock(blockList, filtedParam, value);
                 var newParam = new CachedBlobValue(value, paramBlock);
                 section[filtedParam] = newParam;
             }
@@ -316,10 +321,11 @@ namespace Alsaren.ImagePPs
         private ParamBlock AddNewParamBlock(List<ParamBlock> blockListRef, string parameter, string value)
         {
             // Guards against adding a second block for the same key when the cache has no entry
-            // for it.
+            // for it; that block takes the new value.
             var exist = blockListRef.FirstOrDefault(block => block.m_valueMap.ContainsKey(parameter));
             if (exist != null)
             {
+                SetBockValue(exist, parameter, value);
                 return exist;
             }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Alsaren.Infrastructure;
 using Alsaren.Models.Base.Utilities;
 
 namespace Alsaren.Models.Base.ParamMetas {
@@ -83,11 +84,12 @@ namespace Alsaren.Models.Base.ParamMetas {
                     try
                     {
                         // A line with no '<' has one part, so indexing [1] throws and the line is
-                        // silently dropped.
+                        // dropped with an error logged.
                         currentSection.AddParam(parsedLine[0].Trim(analysis.Trims), parsedLine[1].TrimEnd(analysis.ParamEndTrims).Trim(analysis.Trims));
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Logger.WriteLineError("ImagePPLoader: line skipped: {0}, error:{1}", line, ex.Message);
                     }
                 }
                 else
