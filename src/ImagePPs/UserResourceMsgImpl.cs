@@ -245,17 +245,17 @@ namespace Alsaren.ImagePPs
         private void ClearSection(ImagePPMsgImp msgImp, string sectionName)
         {
             var filtedSection = sectionName.Trim(' ', '\t');
+            var bigMap = msgImp.GetParamBlocks();
 
             // Only a block list of this file is emptied; the cache is rebuilt below, so the other
             // file's section of the same name stays readable.
             if (_cache.TryGetValue(filtedSection, out var section) &&
-                msgImp.GetParamBlocks().TryGetValue(filtedSection, out var blockList) && blockList == section.BlockListRef)
+                bigMap.TryGetValue(filtedSection, out var blockList) && blockList == section.BlockListRef)
             {
                 section.Clear();
                 _cache.Remove(filtedSection);
             }
 
-            var bigMap = msgImp.GetParamBlocks();
             if (bigMap.ContainsKey(filtedSection))
             {
                 bigMap.Remove(filtedSection);
