@@ -127,10 +127,10 @@ namespace Alsaren.ImagePPs
 
                 if (ret)
                 {
-                    var ouputvalues = ToVector<T>(strInput);
-                    for (var i = 0; i < ouputvalues.Count; i++)
+                    var outputValues = ToVector<T>(strInput);
+                    for (var i = 0; i < outputValues.Count; i++)
                     {
-                        output.Add(ouputvalues[i]);
+                        output.Add(outputValues[i]);
                     }
 
                     if (defaulValue != null)

@@ -11,16 +11,16 @@ namespace Alsaren.ImagePPs
         #region MemberParams
 
         private ImagePPMsgImp m_pIncludingFileIndex = new ImagePPMsgImp();
-        private ImagePPMsgImp m_pImageMsgGolbalBasic = new ImagePPMsgImp();
-        private ImagePPMsgImp m_pImageMsgGolbalApps = new ImagePPMsgImp();
-        private ImagePPMsgImp m_pImageMsgGolbalAppGrp = new ImagePPMsgImp();
+        private ImagePPMsgImp m_pImageMsgGlobalBasic = new ImagePPMsgImp();
+        private ImagePPMsgImp m_pImageMsgGlobalApps = new ImagePPMsgImp();
+        private ImagePPMsgImp m_pImageMsgGlobalAppGrp = new ImagePPMsgImp();
         private ImagePPMsgImp m_pImageMsgProbeFamily = new ImagePPMsgImp();
         private ImagePPMsgImp m_pImageMsgProbe = new ImagePPMsgImp();
         private ImagePPMsgImp m_pImageMsgProbeApps = new ImagePPMsgImp();
 
         private List<ImagePPMsgImp> m_ImagePPMsgImpArray = new List<ImagePPMsgImp>();
 
-        private List<ImagePPMsgImp> m_pInclingFileImpArray = new List<ImagePPMsgImp>();
+        private List<ImagePPMsgImp> m_pIncludingFileImpArray = new List<ImagePPMsgImp>();
         //缓存所有PP的参数，减少查找次数，据统计PP参数值访问最大次数109，最小次数1
         private Dictionary<string, Dictionary<string, string>> m_Cache = new Dictionary<string, Dictionary<string, string>>();
         private string m_ResourceRootDir;
@@ -43,12 +43,12 @@ namespace Alsaren.ImagePPs
             m_probeName = probeName;
             m_application = appName;
             //初始化管理PP文件组，获取读取PP文件的路径和顺序
-            m_ImagePPMsgImpArray.Add(m_pImageMsgGolbalApps);
-            m_ImagePPMsgImpArray.Add(m_pImageMsgGolbalAppGrp);
+            m_ImagePPMsgImpArray.Add(m_pImageMsgGlobalApps);
+            m_ImagePPMsgImpArray.Add(m_pImageMsgGlobalAppGrp);
             m_ImagePPMsgImpArray.Add(m_pImageMsgProbeApps);
             m_ImagePPMsgImpArray.Add(m_pImageMsgProbe);
             m_ImagePPMsgImpArray.Add(m_pImageMsgProbeFamily);
-            m_ImagePPMsgImpArray.Add(m_pImageMsgGolbalBasic);
+            m_ImagePPMsgImpArray.Add(m_pImageMsgGlobalBasic);
             //初始化PP文件组的路径
             string resourcePath = ResourceManager.GetValue<string>("Path", "ShippedRoot", "");
 
@@ -63,10 +63,10 @@ namespace Alsaren.ImagePPs
 
             //初始化从global基本的级别到clinical，再到Family
             string pBaseFileName = m_ResourceRootDir + ImgResBasic; ;
-            SetImgPPMsgImp(m_pImageMsgGolbalBasic, pBaseFileName); ;
+            SetImgPPMsgImp(m_pImageMsgGlobalBasic, pBaseFileName); ;
 
             pBaseFileName = m_ResourceRootDir + ClinicalFolder + "/";
-            SetImgPPMsgImp(m_pImageMsgGolbalAppGrp, pBaseFileName + ImgResAppBasic);
+            SetImgPPMsgImp(m_pImageMsgGlobalAppGrp, pBaseFileName + ImgResAppBasic);
 
             if (!string.IsNullOrEmpty(m_probeFamily))
             {
@@ -90,7 +90,7 @@ namespace Alsaren.ImagePPs
             {
                 //临床
                 string pRootPath = m_ResourceRootDir + ClinicalFolder + "/" + m_application + "/";
-                SetImgPPMsgImp(m_pImageMsgGolbalApps, pRootPath + ImgResApp);
+                SetImgPPMsgImp(m_pImageMsgGlobalApps, pRootPath + ImgResApp);
 
             }
 
@@ -103,9 +103,9 @@ namespace Alsaren.ImagePPs
             {
                 m_ImagePPMsgImpArray.Clear();
             }
-            if (m_pInclingFileImpArray != null)
+            if (m_pIncludingFileImpArray != null)
             {
-                m_pInclingFileImpArray.Clear();
+                m_pIncludingFileImpArray.Clear();
             }
 
             if (m_pIncludingFileIndex != null)
@@ -240,7 +240,7 @@ namespace Alsaren.ImagePPs
                                 var pFileNode = new ImagePPMsgImp();
 
                                 if (SetImgPPMsgImp(pFileNode, m_ResourceRootDir + outFile))
-                                    m_pInclingFileImpArray.Add(pFileNode);
+                                    m_pIncludingFileImpArray.Add(pFileNode);
                             }
                         }
                     }
@@ -260,9 +260,9 @@ namespace Alsaren.ImagePPs
             m_Cache.Clear();
             nCounter = 0;
             //读取IncludingFileIndex文件夹
-            for (var i = m_pInclingFileImpArray.Count - 1; i >= 0; i--)
+            for (var i = m_pIncludingFileImpArray.Count - 1; i >= 0; i--)
             {
-                ImagePPMsgImp imagePPMsgImp = m_pInclingFileImpArray[i];
+                ImagePPMsgImp imagePPMsgImp = m_pIncludingFileImpArray[i];
                 if (imagePPMsgImp != null)
                 {
                     var pD = imagePPMsgImp.GetParamBlocks();
@@ -404,7 +404,7 @@ namespace Alsaren.ImagePPs
             if (!string.IsNullOrEmpty(appName))
             {
                 String sAppRootPath = string.Format("{0}{1}/{2}/", m_ResourceRootDir, ClinicalFolder, m_application);
-                bSuccess = SetImgPPMsgImp(m_pImageMsgGolbalApps, sAppRootPath + ImgResApp);
+                bSuccess = SetImgPPMsgImp(m_pImageMsgGlobalApps, sAppRootPath + ImgResApp);
 
 
                 if (string.IsNullOrEmpty(m_probeFamily) || string.IsNullOrEmpty(m_probeName))

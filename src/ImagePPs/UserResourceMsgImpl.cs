@@ -215,14 +215,14 @@ namespace Alsaren.ImagePPs
             output = null;
             // Only spaces and tabs are trimmed, matching the other lookups; a null name throws
             // here.
-            var filtedSection = sectionName.Trim(' ', '\t');
-            var filtedParam = paramName.Trim(' ', '\t');
-            if (!_cache.TryGetValue(filtedSection, out var section))
+            var filteredSection = sectionName.Trim(' ', '\t');
+            var filteredParam = paramName.Trim(' ', '\t');
+            if (!_cache.TryGetValue(filteredSection, out var section))
             {
                 return false;
             }
 
-            return section.TryGetValue(filtedParam, out output);
+            return section.TryGetValue(filteredParam, out output);
         }
 
         public void ClearSection(UserDefineMapTypes msgType, string sectionName)
@@ -244,21 +244,21 @@ namespace Alsaren.ImagePPs
         /// </summary>
         private void ClearSection(ImagePPMsgImp msgImp, string sectionName)
         {
-            var filtedSection = sectionName.Trim(' ', '\t');
+            var filteredSection = sectionName.Trim(' ', '\t');
             var bigMap = msgImp.GetParamBlocks();
 
             // Only a block list of this file is emptied; the cache is rebuilt below, so the other
             // file's section of the same name stays readable.
-            if (_cache.TryGetValue(filtedSection, out var section) &&
-                bigMap.TryGetValue(filtedSection, out var blockList) && blockList == section.BlockListRef)
+            if (_cache.TryGetValue(filteredSection, out var section) &&
+                bigMap.TryGetValue(filteredSection, out var blockList) && blockList == section.BlockListRef)
             {
                 section.Clear();
-                _cache.Remove(filtedSection);
+                _cache.Remove(filteredSection);
             }
 
-            if (bigMap.ContainsKey(filtedSection))
+            if (bigMap.ContainsKey(filteredSection))
             {
-                bigMap.Remove(filtedSection);
+                bigMap.Remove(filteredSection);
             }
             CreateCache();
         }
@@ -277,14 +277,14 @@ namespace Alsaren.ImagePPs
 
         private bool SetStringValue(ImagePPMsgImp msgImp, string sectionName, string paramName, string value)
         {
-            var filtedSection = sectionName.Trim(' ', '\t');
-            var filtedParam = paramName.Trim(' ', '\t');
+            var filteredSection = sectionName.Trim(' ', '\t');
+            var filteredParam = paramName.Trim(' ', '\t');
 
             // An unknown section is created in the chosen file's block map (or an existing one
             // there is reused) before the value is added.
-            if (!_cache.TryGetValue(filtedSection, out var section))
+            if (!_cache.TryGetValue(filteredSection, out var section))
             {
-                var rootSection = AddNewRootSection(msgImp, filtedSection);
+                var rootSection = AddNewRootSection(msgImp, filteredSection);
                 if (rootSection == null)
                 {
                     Logger.ForceWriteLine($"UserResourceMsgImpl.SetStringValue failed! {sectionName}.{paramName}:{value}");
@@ -292,24 +292,24 @@ namespace Alsaren.ImagePPs
                 }
 
                 section = new CachedSection(rootSection);
-                _cache[filtedSection] = section;
+                _cache[filteredSection] = section;
             }
 
             // The value goes to the chosen file's section, which is added there when only the other
             // file holds it; an existing value of that file is updated in place.
-            var blockList = AddNewRootSection(msgImp, filtedSection);
-            if (section.TryGetValue(filtedParam, out var cachedParam) && blockList.Contains(cachedParam.BlockRef))
+            var blockList = AddNewRootSection(msgImp, filteredSection);
+            if (section.TryGetValue(filteredParam, out var cachedParam) && blockList.Contains(cachedParam.BlockRef))
             {
                 cachedParam.Value = value;
-                SetBockValue(cachedParam.BlockRef, filtedParam, value);
+                SetBlockValue(cachedParam.BlockRef, filteredParam, value);
             }
             else
             {
                 // A new parameter reuses a block that already has the key, or else gets its own
                 // new block at the end of the section.
-                var paramBlock = AddNewParamBlock(blockList, filtedParam, value);
+                var paramBlock = AddNewParamBlock(blockList, filteredParam, value);
                 var newParam = new CachedBlobValue(value, paramBlock);
-                section[filtedParam] = newParam;
+                section[filteredParam] = newParam;
             }
 
             // Logs the untrimmed names as the caller passed them.
@@ -325,7 +325,7 @@ namespace Alsaren.ImagePPs
             var exist = blockListRef.FirstOrDefault(block => block.m_valueMap.ContainsKey(parameter));
             if (exist != null)
             {
-                SetBockValue(exist, parameter, value);
+                SetBlockValue(exist, parameter, value);
                 return exist;
             }
 
@@ -350,7 +350,7 @@ namespace Alsaren.ImagePPs
             return newSection;
         }
 
-        private static void SetBockValue(ParamBlock block, string paramName, string value)
+        private static void SetBlockValue(ParamBlock block, string paramName, string value)
         {
             if (block == null)
                 return;
@@ -366,8 +366,8 @@ namespace Alsaren.ImagePPs
 
         public bool HasSection(string sectionName)
         {
-            var filtedSection = sectionName.Trim(' ', '\t');
-            return _cache.TryGetValue(filtedSection, out _);
+            var filteredSection = sectionName.Trim(' ', '\t');
+            return _cache.TryGetValue(filteredSection, out _);
         }
 
         /// <summary>
