@@ -78,12 +78,12 @@ namespace Alsaren.ImagePPs
         /// </summary>
         public Boolean UpdateResource(String resourcefile, String subBlock = "")
         {
-            String abbreFile = resourcefile.Trim();
-            if (this.ResFileName == abbreFile && m_ParamMap.Count > 0)
+            String trimmedFile = resourcefile.Trim();
+            if (this.ResFileName == trimmedFile && m_ParamMap.Count > 0)
                 return true;
 
             clear();
-            return InitialRes(abbreFile, subBlock);          
+            return InitialRes(trimmedFile, subBlock);          
         }
         /// <summary>
         /// When the map is already empty the file name is kept, so Initialized can stay true after

@@ -27,8 +27,7 @@ namespace Alsaren.ImagePPs
             
             try
             {
-                var path = CheckFilePath(imagePpMsg.ResFileName);
-                if (false == path)
+                if (!CheckFilePath(imagePpMsg.ResFileName))
                     return false;
                 var fileName = imagePpMsg.ResFileName;
                 //文件路径

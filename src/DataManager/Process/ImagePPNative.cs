@@ -65,11 +65,11 @@ namespace Alsaren.DataManager.Process {
 
         [DllImport(libName, CharSet = CharSet.Ansi)]
         private static extern bool IMGPP_GetDoubleColl(IntPtr pThis, string section,
-            string tag, out IntPtr intArray, out Int32 num);
+            string tag, out IntPtr doubleArray, out Int32 num);
 
         [DllImport(libName, CharSet = CharSet.Ansi)]
         private static extern bool IMGPP_GetStrColl(IntPtr pThis, string section,
-            string tag, out IntPtr intArray, out Int32 num);
+            string tag, out IntPtr strArray, out Int32 num);
 
         /// <summary>
         /// Releases buffers the library allocated for string and collection results; every such
@@ -174,14 +174,14 @@ namespace Alsaren.DataManager.Process {
         public override bool GetParameter(string section, string tag, IList<string> output, IList<string> def) {
             output.Clear();
 
-            IntPtr doubleArrayPtr;
+            IntPtr strArrayPtr;
             Int32 count;
-            if (IMGPP_GetStrColl(_pThis, section, tag, out doubleArrayPtr, out count)) {
+            if (IMGPP_GetStrColl(_pThis, section, tag, out strArrayPtr, out count)) {
                 // The text is copied into a managed string before the buffer is freed.
-                string temp = Marshal.PtrToStringAnsi(doubleArrayPtr);
-                IMGPP_Free(doubleArrayPtr);
-                string[] as2 = temp.Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string s in as2) {
+                string temp = Marshal.PtrToStringAnsi(strArrayPtr);
+                IMGPP_Free(strArrayPtr);
+                string[] parts = temp.Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string s in parts) {
                     output.Add(s);
                 }
                 return true;
