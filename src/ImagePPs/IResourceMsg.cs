@@ -174,7 +174,7 @@ namespace Alsaren.ImagePPs
             bool val = GetParameter<string>(sectionName, paramName, dataList, null);
             if (val && index > dataList.Count - 1)
             {
-                val = false; ;
+                val = false;
             }
             if (val)
             {

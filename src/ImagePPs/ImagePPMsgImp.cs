@@ -40,7 +40,7 @@ namespace Alsaren.ImagePPs
         {
             get
             {
-                return String.IsNullOrEmpty(ResFileName) ? false : true;
+                return !String.IsNullOrEmpty(ResFileName);
             }
         }
         public ImagePPMsgImp()

@@ -62,8 +62,8 @@ namespace Alsaren.ImagePPs
             InitialIncludingFileIndex(); //在此引入其他的PP文件
 
             //初始化从global基本的级别到clinical，再到Family
-            string pBaseFileName = m_ResourceRootDir + ImgResBasic; ;
-            SetImgPPMsgImp(m_pImageMsgGlobalBasic, pBaseFileName); ;
+            string pBaseFileName = m_ResourceRootDir + ImgResBasic;
+            SetImgPPMsgImp(m_pImageMsgGlobalBasic, pBaseFileName);
 
             pBaseFileName = m_ResourceRootDir + ClinicalFolder + "/";
             SetImgPPMsgImp(m_pImageMsgGlobalAppGrp, pBaseFileName + ImgResAppBasic);

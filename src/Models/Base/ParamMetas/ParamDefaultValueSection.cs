@@ -28,7 +28,7 @@ namespace Alsaren.Models.Base.ParamMetas
                 {
                     _parameters.RemoveAt(index);
                 }
-                string value = Alsaren.Models.Base.Utilities.TokenHelper.DeleteComment(valueToBeParsed).Trim(' ');
+                string value = TokenHelper.DeleteComment(valueToBeParsed).Trim(' ');
                 _parameters.Add(new KeyValuePair<string, string>(name, value));
 
             }
