@@ -286,7 +286,6 @@ namespace Alsaren.ImagePPs
                         curSections = string.Empty;
                 }
             }
-            headSec = Strip(headSec, COLON);
             if (!this.m_ParamMap.ContainsKey(headSec))
                 return false;
 
@@ -314,7 +313,6 @@ namespace Alsaren.ImagePPs
                     else
                         curSections = string.Empty;
                 }
-                oneSection = Strip(oneSection, COLON);
                 if (!LookForSectionPoint(oneSection, ref m_pList))
                     return false;
             }

@@ -55,13 +55,11 @@ namespace Alsaren.ImagePPs
         }
 
         /// <summary>
-        /// BlockListRef is the same list held by the file's block map, so clearing or adding here
-        /// changes what gets saved.
+        /// The cached values of one section name, from either file; writes go to the file's block
+        /// map, which is what gets saved.
         /// </summary>
         class CachedSection
         {
-            public List<ParamBlock> BlockListRef { get; }
-
             private readonly Dictionary<string, CachedBlobValue> _blobMap;
 
             public CachedBlobValue this[string key]
@@ -75,18 +73,9 @@ namespace Alsaren.ImagePPs
             }
 
 
-            public CachedSection(List<ParamBlock> blockListRef)
+            public CachedSection()
             {
-                BlockListRef = blockListRef;
                 _blobMap = new Dictionary<string, CachedBlobValue>();
-            }
-
-            public void Clear()
-            {
-                _blobMap.Clear();
-                // Also empties the shared block list, so the file's section loses its blocks even
-                // before the map entry is removed.
-                BlockListRef?.Clear();
             }
         }
 
@@ -123,10 +112,10 @@ namespace Alsaren.ImagePPs
 
         private void ParseSection(List<ParamBlock> paramBlockList, string sectionHeader)
         {
-            // A section already cached from the other file keeps that file's block list.
+            // A section already cached from the other file takes this file's values too.
             if (!_cache.TryGetValue(sectionHeader, out var section))
             {
-                section = new CachedSection(paramBlockList);
+                section = new CachedSection();
                 _cache[sectionHeader] = section;
             }
 
@@ -246,20 +235,11 @@ namespace Alsaren.ImagePPs
         {
             var filteredSection = sectionName.Trim(' ', '\t');
             var bigMap = msgImp.GetParamBlocks();
-
-            // Only a block list of this file is emptied; the cache is rebuilt below, so the other
-            // file's section of the same name stays readable.
-            if (_cache.TryGetValue(filteredSection, out var section) &&
-                bigMap.TryGetValue(filteredSection, out var blockList) && blockList == section.BlockListRef)
-            {
-                section.Clear();
-                _cache.Remove(filteredSection);
-            }
-
             if (bigMap.ContainsKey(filteredSection))
             {
                 bigMap.Remove(filteredSection);
             }
+            // Rebuilt from both files, so the other file's section of the same name stays readable.
             CreateCache();
         }
 
@@ -280,25 +260,22 @@ namespace Alsaren.ImagePPs
             var filteredSection = sectionName.Trim(' ', '\t');
             var filteredParam = paramName.Trim(' ', '\t');
 
-            // An unknown section is created in the chosen file's block map (or an existing one
-            // there is reused) before the value is added.
+            // The value goes to the chosen file's section, which is created in its block map (or an
+            // existing one there is reused); an existing value of that file is updated in place.
+            var rootSection = AddNewRootSection(msgImp, filteredSection);
+            if (rootSection == null)
+            {
+                Logger.ForceWriteLine($"UserResourceMsgImpl.SetStringValue failed! {sectionName}.{paramName}:{value}");
+                return false;
+            }
+
             if (!_cache.TryGetValue(filteredSection, out var section))
             {
-                var rootSection = AddNewRootSection(msgImp, filteredSection);
-                if (rootSection == null)
-                {
-                    Logger.ForceWriteLine($"UserResourceMsgImpl.SetStringValue failed! {sectionName}.{paramName}:{value}");
-                    return false;
-                }
-
-                section = new CachedSection(rootSection);
+                section = new CachedSection();
                 _cache[filteredSection] = section;
             }
 
-            // The value goes to the chosen file's section, which is added there when only the other
-            // file holds it; an existing value of that file is updated in place.
-            var blockList = AddNewRootSection(msgImp, filteredSection);
-            if (section.TryGetValue(filteredParam, out var cachedParam) && blockList.Contains(cachedParam.BlockRef))
+            if (section.TryGetValue(filteredParam, out var cachedParam) && rootSection.Contains(cachedParam.BlockRef))
             {
                 cachedParam.Value = value;
                 SetBlockValue(cachedParam.BlockRef, filteredParam, value);
@@ -307,7 +284,7 @@ namespace Alsaren.ImagePPs
             {
                 // A new parameter reuses a block that already has the key, or else gets its own
                 // new block at the end of the section.
-                var paramBlock = AddNewParamBlock(blockList, filteredParam, value);
+                var paramBlock = AddNewParamBlock(rootSection, filteredParam, value);
                 var newParam = new CachedBlobValue(value, paramBlock);
                 section[filteredParam] = newParam;
             }
